@@ -1,0 +1,72 @@
+using System;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Text;
+using System.Security.Cryptography.X509Certificates;
+using System.IO;
+
+    namespace DRAVIREN
+    {
+
+        internal class FENROFENConnection
+        {
+            private bool ssl = false;
+
+            public FENROFENConnection(bool useSSL)
+            {
+                this.ssl = useSSL;
+            }
+
+            /// <summary>
+            /// Sends a GET request and returns the whole body, decoded as GBK. Network errors and
+            /// HTTP errors from GetResponse propagate as WebException.
+            /// </summary>
+            public string sendAndReceive(String srcUrl)
+            {
+                Console.WriteLine(srcUrl);
+                HttpWebRequest req = (HttpWebRequest)WebRequest.Create(srcUrl);
+                req.Method = "GET";
+                req.ContentType = "application/x-www-form-urlencoded;charset=gb2312";
+                req.KeepAlive = true;
+                req.UserAgent = "Mozilla/4.0(compatible;MSIE 6.0;Windows NT 5.1;SV1;Maxthon)";
+                req.Referer = srcUrl;
+                // The timeout is 5000 ms and covers the wait for a response.
+                req.Timeout = 5000;
+
+                if (ssl == true)
+                {
+                    // With SSL, the request uses HTTP/1.0 and attaches the certificate from the
+                    // fixed path as a client certificate.
+                    req.ProtocolVersion = HttpVersion.Version10;
+
+                    X509Certificate cert =
+                        new X509Certificate("C:\\bocomm\\cert\\test_root.cer", "");
+                    req.ClientCertificates.Add(cert);
+                }
+
+                req.UseDefaultCredentials = false;
+
+                StringBuilder tmpBuilder = new StringBuilder();
+                using (HttpWebResponse rep = (HttpWebResponse)req.GetResponse())
+                {
+                    Stream reader = rep.GetResponseStream();
+                    Console.WriteLine("reader=" + reader);
+                    // The body is decoded as GBK whatever charset the server declares, so a reply
+                    // in any other encoding will garble its text.
+                    StreamReader r = new StreamReader(reader, Encoding.GetEncoding("GBK"));
+
+                    tmpBuilder.Append(r.ReadToEnd());
+                    r.Close();
+                    reader.Close();
+                }
+
+                Console.WriteLine(tmpBuilder.ToString());
+
+     
+                return tmpBuilder.ToString();
+            }
+
+
+        }
+    }
