@@ -15,11 +15,17 @@ namespace Test
         public static extern int sign_importCAcert(string certFile);
         [DllImport("sign.dll", CharSet = CharSet.Ansi, ExactSpelling = true, CallingConvention = CallingConvention.StdCall, SetLastError = true)]
         public static extern int sign_detachsign(string srcData, int srcLength, int temp, [MarshalAs(UnmanagedType.LPStr)]StringBuilder signData, int temp2);
+        /// <summary>
+        /// Optional arguments: certificate file, password, root certificate.
+        /// </summary>
         static void Main(string[] args)
         {
+            string certFile = args.Length > 0 ? args[0] : "C:\\bocomm\\cert\\301310063009501.PFX";
+            string password = args.Length > 1 ? args[1] : "<certificate-password>";
+            string rootCertFile = args.Length > 2 ? args[2] : "C:\\bocomm\\cert\\test_root.cer";
             // Each sign.dll call returns 0 on success, and every check below treats any other
             // value as failure.
-            int ret = sign_initialize("C:\\bocomm\\cert\\301310063009501.PFX", "<certificate-password>", 1);
+            int ret = sign_initialize(certFile, password, 1);
             if ( ret != 0)
             {
                 Console.WriteLine("初始化签名控件失败！");
@@ -35,7 +41,7 @@ namespace Test
             }
            // The CA certificate import runs even if initialization failed, so a failed
            // sign_initialize can be followed by further messages.
-           int c= sign_importCAcert("C:\\bocomm\\cert\\test_root.cer");
+           int c= sign_importCAcert(rootCertFile);
             if (c != 0)
             {
                 Console.WriteLine("初始化签名控件失败！sign_importCAcert");
