@@ -96,7 +96,7 @@ namespace DRAVIREN
         [DllImportAttribute("sign.dll",	EntryPoint = "sign_detachsign", CharSet = CharSet.Ansi,
             ExactSpelling = true, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
         public static extern int sign_detachsign(
-           String srcData,
+           byte[] srcData,
            int srcLength,
            int temp,
            StringBuilder signData,
@@ -738,7 +738,8 @@ namespace DRAVIREN
             }
             //request to sign client
             StringBuilder erp = new StringBuilder(3000);
-            int ret = FENROFENClient.sign_detachsign(reqData, reqData.Length, 3, erp, 4096);
+            byte[] reqBytes = code.GetBytes(reqData);
+            int ret = FENROFENClient.sign_detachsign(reqBytes, reqBytes.Length, 3, erp, 4096);
             if (ret != 0)
             {
                 this.lastErr = "商户端签名失败";
@@ -785,7 +786,8 @@ namespace DRAVIREN
         public string detachSign(string org)
         {
             StringBuilder erp = new StringBuilder(3000);
-            int ret = FENROFENClient.sign_detachsign(org, org.Length, 3, erp, 4096);
+            byte[] src = Encoding.GetEncoding("GBK").GetBytes(org);
+            int ret = FENROFENClient.sign_detachsign(src, src.Length, 3, erp, 4096);
             if (ret != 0)
             {
                 lastErr = "商户端签名失败";

@@ -42,9 +42,9 @@ namespace DRAVIREN.Tests
         public void DetachSignVerifiesOnlyUnchangedText()
         {
             FENROFENClient client = Merchant.Client();
-            String sign = client.detachSign("<opRep>dfdf</opRep>");
-            Assert.Equal(0, client.detachVerify("<opRep>dfdf</opRep>", sign));
-            Assert.NotEqual(0, client.detachVerify("<opRep>dfdg</opRep>", sign));
+            String sign = client.detachSign("<opRep>张三</opRep>");
+            Assert.Equal(0, client.detachVerify("<opRep>张三</opRep>", sign));
+            Assert.NotEqual(0, client.detachVerify("<opRep>李四</opRep>", sign));
         }
 
         [Fact]
