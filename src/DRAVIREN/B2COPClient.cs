@@ -24,13 +24,15 @@ using System;
         /// </summary>
         public class Test
         {
+            private static String settingsFile = "C:\\bocomm\\ini\\B2CMerchant.xml";
+
             private static void queryAccountBalance()
             {
                 // Each sample creates and initializes its own client, because none of them keeps
                 // state between calls.
                 FENROFENClient b2c = new FENROFENClient();
 
-                b2c.initialize("C:\\bocomm\\ini\\B2CMerchant.xml");
+                b2c.initialize(settingsFile);
 
                 BOCOMB2COPReply reply = b2c.queryAccountBalance();
 
@@ -48,7 +50,7 @@ using System;
             {
                 FENROFENClient b2c = new FENROFENClient();
 
-                b2c.initialize("C:\\bocomm\\ini\\B2CMerchant.xml");
+                b2c.initialize(settingsFile);
 
                 // Every order field is set, including empty ones, so that each element appears in
                 // the request.
@@ -92,7 +94,7 @@ using System;
             private static void queryCurOrder()
             {
                 FENROFENClient b2c = new FENROFENClient();
-                b2c.initialize("C:\\bocomm\\ini\\B2CMerchant.xml");
+                b2c.initialize(settingsFile);
 
                 // The first two arguments are fourteen-digit timestamps that bound the query
                 // range. The meaning of the other arguments is defined by queryCurOrder.
@@ -176,7 +178,7 @@ using System;
             private static void queryHistoryOrder()
             {
                 FENROFENClient b2c = new FENROFENClient();
-                b2c.initialize("C:\\bocomm\\ini\\B2CMerchant.xml");
+                b2c.initialize(settingsFile);
 
                 // Uses the same arguments and printing as queryCurOrder, but calls the history
                 // endpoint.
@@ -254,7 +256,7 @@ using System;
             private static void queryRefund()
             {
                 FENROFENClient b2c = new FENROFENClient();
-                b2c.initialize("C:\\bocomm\\ini\\B2CMerchant.xml");
+                b2c.initialize(settingsFile);
 
                 // The refund query takes eight-digit dates (yyyyMMdd) rather than the
                 // fourteen-digit timestamps used by the order queries.
@@ -332,12 +334,20 @@ using System;
 
             }
             /// <summary>
-            /// Only the history order sample runs. The other samples are reached only by changing
-            /// this call.
+            /// Optional arguments: the settings file and the name of the sample to run
+            /// (queryAccountBalance, createOrder, queryCurOrder, queryHistoryOrder, queryRefund);
+            /// the history order sample runs by default.
             /// </summary>
             static void Main(string[] args)
             {
-                queryHistoryOrder();
+                if (args.Length > 0) settingsFile = args[0];
+                String sample = args.Length > 1 ? args[1] : "queryHistoryOrder";
+                if (sample == "queryAccountBalance") queryAccountBalance();
+                else if (sample == "createOrder") createOrder();
+                else if (sample == "queryCurOrder") queryCurOrder();
+                else if (sample == "queryHistoryOrder") queryHistoryOrder();
+                else if (sample == "queryRefund") queryRefund();
+                else Console.WriteLine("未知示例:" + sample);
             }
         }
     }
