@@ -72,6 +72,7 @@ namespace DRAVIREN
     {
         private string lastErr;
         private FENROFENConnection connection;
+        private BOCOMB2COPReply lastReply;
 
         [DllImportAttribute("sign.dll",EntryPoint = "sign_initialize", CharSet = CharSet.Ansi,
             ExactSpelling = true, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
@@ -780,6 +781,8 @@ namespace DRAVIREN
                 return null;
             }
             Console.WriteLine("验签成功");
+            lastReply = new BOCOMB2COPReply();
+            lastReply.parseXML(repContent);
             return repContent;
         }
 
@@ -803,10 +806,16 @@ namespace DRAVIREN
 
             return FENROFENClient.sign_detachverify(orgb, orgb.Length, sign, sign.Length, null, 0, null, 0);
         }
+        /// <summary>
+        /// 取最近一次交易返回结果opResult中的值
+        /// </summary>
         public String GetResultValueByName(String name)
         {
-
-            return "";
+            if (lastReply == null)
+            {
+                return "";
+            }
+            return lastReply.getOpResult().getValueByName(name);
         }
 
         /// <summary>
@@ -817,6 +826,10 @@ namespace DRAVIREN
         /// <param name="msg"></param>
         private void log(string dealName, string action, string msg)
         {
+            if (!FENROFENSettings.EnableLog)
+            {
+                return;
+            }
 
             if (File.Exists(FENROFENSettings.LogPath))
             {

@@ -99,6 +99,11 @@ using System.Xml;
                     }
                 }
 
+                nodes = xDoc.GetElementsByTagName("signData");
+                if (nodes.Count > 0)
+                {
+                    signData = nodes.Item(0).InnerText;
+                }
                 return 0;
             }
 

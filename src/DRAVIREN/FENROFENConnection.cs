@@ -19,8 +19,8 @@ using System.IO;
             }
 
             /// <summary>
-            /// Sends a GET request and returns the whole body, decoded as GBK. Network errors and
-            /// HTTP errors from GetResponse propagate as WebException.
+            /// Sends a GET request and returns the whole body, decoded as GBK, or null when the
+            /// request fails (network errors and HTTP errors from GetResponse).
             /// </summary>
             public string sendAndReceive(String srcUrl)
             {
@@ -48,17 +48,25 @@ using System.IO;
                 req.UseDefaultCredentials = false;
 
                 StringBuilder tmpBuilder = new StringBuilder();
-                using (HttpWebResponse rep = (HttpWebResponse)req.GetResponse())
+                try
                 {
-                    Stream reader = rep.GetResponseStream();
-                    Console.WriteLine("reader=" + reader);
-                    // The body is decoded as GBK whatever charset the server declares, so a reply
-                    // in any other encoding will garble its text.
-                    StreamReader r = new StreamReader(reader, Encoding.GetEncoding("GBK"));
+                    using (HttpWebResponse rep = (HttpWebResponse)req.GetResponse())
+                    {
+                        Stream reader = rep.GetResponseStream();
+                        Console.WriteLine("reader=" + reader);
+                        // The body is decoded as GBK whatever charset the server declares, so a reply
+                        // in any other encoding will garble its text.
+                        StreamReader r = new StreamReader(reader, Encoding.GetEncoding("GBK"));
 
-                    tmpBuilder.Append(r.ReadToEnd());
-                    r.Close();
-                    reader.Close();
+                        tmpBuilder.Append(r.ReadToEnd());
+                        r.Close();
+                        reader.Close();
+                    }
+                }
+                catch (WebException e)
+                {
+                    Console.WriteLine(e.Message);
+                    return null;
                 }
 
                 Console.WriteLine(tmpBuilder.ToString());

@@ -60,9 +60,8 @@ using System.IO;
                 FENROFENSettings.ApiURL = doc.GetElementsByTagName(
                     "ApiURL").Item(0).InnerText;
 
-                // The check is "> 0", so a URL that begins with "https" at index 0 does not set
-                // UseSSL. UseSSL is also never set back to false.
-                if (ApiURL.IndexOf("https") > 0)
+                // UseSSL is never set back to false.
+                if (ApiURL.IndexOf("https") >= 0)
                     UseSSL = true;
 
                 FENROFENSettings.OrderURL = doc.GetElementsByTagName(

@@ -68,6 +68,15 @@ namespace DRAVIREN.Tests
         }
 
         [Fact]
+        public void GetResultValueByNameReadsTheLastReply()
+        {
+            Assert.Equal("", b2c.GetResultValueByName("currBalance"));
+            BOCOMB2COPReply reply = b2c.queryAccountBalance();
+            Assert.Equal(reply.getOpResult().getValueByName("currBalance"), b2c.GetResultValueByName("currBalance"));
+            Assert.Equal("", b2c.GetResultValueByName("unknown"));
+        }
+
+        [Fact]
         public void CreatePreOrderRefusesRepeatedOrderId()
         {
             String id = "T" + DateTime.Now.Ticks;
