@@ -72,7 +72,7 @@ namespace DRAVIREN
     {
         private string lastErr;
         private FENROFENConnection connection;
-        private BOCOMB2COPReply lastReply;
+        private string lastRepContent;
 
         [DllImportAttribute("sign.dll",EntryPoint = "sign_initialize", CharSet = CharSet.Ansi,
             ExactSpelling = true, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
@@ -781,8 +781,7 @@ namespace DRAVIREN
                 return null;
             }
             Console.WriteLine("验签成功");
-            lastReply = new BOCOMB2COPReply();
-            lastReply.parseXML(repContent);
+            lastRepContent = repContent;
             return repContent;
         }
 
@@ -811,11 +810,13 @@ namespace DRAVIREN
         /// </summary>
         public String GetResultValueByName(String name)
         {
-            if (lastReply == null)
+            if (lastRepContent == null)
             {
                 return "";
             }
-            return lastReply.getOpResult().getValueByName(name);
+            BOCOMB2COPReply reply = new BOCOMB2COPReply();
+            reply.parseXML(lastRepContent);
+            return reply.getOpResult().getValueByName(name);
         }
 
         /// <summary>
