@@ -937,7 +937,7 @@ namespace DRAVIREN
             for (int i = 0; i < pas.Count; i++)
             {
                 NamedValue nv = (NamedValue)pas[i];
-                sb.Append("<" + nv.name + ">" + nv.value + "</" + nv.name + ">");
+                sb.Append("<" + nv.name + ">" + System.Security.SecurityElement.Escape(nv.value) + "</" + nv.name + ">");
             }
 
             sb.Append("</reqParam>");

@@ -131,7 +131,9 @@ namespace DRAVIREN.Tests
         [Fact]
         public void RefundIsRefusedBeyondWhatIsLeft()
         {
-            Assert.Equal("0", b2c.refund("admin", "2011031500002", "20110315", "80.00", "").getRetCode());
+            BOCOMB2COPReply first = b2c.refund("admin", "2011031500002", "20110315", "80.00", "质量问题&退货");
+            Assert.Equal("0", first.getRetCode());
+            Assert.Equal("质量问题&退货", first.getOpResult().getValueByName("merchantComment"));
             BOCOMB2COPReply reply = b2c.refund("admin", "2011031500002", "20110315", "8.51", "");
             Assert.Equal("退款金额超过可退金额", reply.getErrorMessage());
         }
