@@ -740,7 +740,7 @@ namespace DRAVIREN
             //request to sign client
             StringBuilder erp = new StringBuilder(3000);
             byte[] reqBytes = code.GetBytes(reqData);
-            int ret = FENROFENClient.sign_detachsign(reqBytes, reqBytes.Length, 3, erp, 4096);
+            int ret = FENROFENClient.sign_detachsign(reqBytes, reqBytes.Length, 3, erp, 3000);
             if (ret != 0)
             {
                 this.lastErr = "商户端签名失败";
@@ -789,7 +789,7 @@ namespace DRAVIREN
         {
             StringBuilder erp = new StringBuilder(3000);
             byte[] src = Encoding.GetEncoding("GBK").GetBytes(org);
-            int ret = FENROFENClient.sign_detachsign(src, src.Length, 3, erp, 4096);
+            int ret = FENROFENClient.sign_detachsign(src, src.Length, 3, erp, 3000);
             if (ret != 0)
             {
                 lastErr = "商户端签名失败";

@@ -50,7 +50,7 @@ namespace Test
             StringBuilder sb2 = new StringBuilder(3000);
             // The source length is passed as the string length, which for this ASCII text equals
             // its byte count under ANSI marshalling.
-            int s = sign_detachsign(s1, s1.Length, 3, sb2, 4096);
+            int s = sign_detachsign(s1, s1.Length, 3, sb2, 3000);
             if (s != 0)
             {
                 Console.WriteLine("签名失败！");
