@@ -762,10 +762,20 @@ namespace DRAVIREN
             repContent = repContent.Trim();
             int begin = repContent.IndexOf("<opRep>");
             int end = repContent.LastIndexOf("</opRep>");
+            if (begin < 0 || end < begin)
+            {
+                this.lastErr = "XML包格式错:找不到节点opRep";
+                return null;
+            }
             string src = repContent.Substring(begin, end - begin + 8).Trim();
             Console.WriteLine("repContent=" + repContent);
             begin = repContent.IndexOf("<signData>");
             end = repContent.IndexOf("</signData>");
+            if (begin < 0 || end < begin)
+            {
+                this.lastErr = "XML包格式错:找不到节点signData";
+                return null;
+            }
             signBuf = repContent.Substring(begin + 10, end - begin - 10).Trim();
 
             Console.WriteLine("********src=" + src);

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Text;
 using Xunit;
 
 namespace DRAVIREN.Tests
@@ -13,6 +15,31 @@ namespace DRAVIREN.Tests
             FENROFENSettings.ApiURL = "http://127.0.0.1:1/B2CGateway";
             Assert.Null(b2c.queryAccountBalance());
             Assert.Equal("通讯异常!", b2c.getLastErr());
+        }
+
+        [Fact]
+        public void ReplyWithoutOpRepOrSignDataIsAnError()
+        {
+            FENROFENClient b2c = Merchant.Client();
+            HttpListener server = new HttpListener();
+            server.Prefixes.Add("http://127.0.0.1:8089/");
+            server.Start();
+            FENROFENSettings.ApiURL = "http://127.0.0.1:8089/B2CGateway";
+            String[] bodies = { "<html>系统维护中</html>", "<BOCOMB2C><opRep><retCode>1</retCode></opRep></BOCOMB2C>" };
+            String[] errors = { "XML包格式错:找不到节点opRep", "XML包格式错:找不到节点signData" };
+            for (int i = 0; i < bodies.Length; i++)
+            {
+                byte[] body = Encoding.GetEncoding("GBK").GetBytes(bodies[i]);
+                server.BeginGetContext(r =>
+                {
+                    HttpListenerContext ctx = server.EndGetContext(r);
+                    ctx.Response.OutputStream.Write(body, 0, body.Length);
+                    ctx.Response.Close();
+                }, null);
+                Assert.Null(b2c.queryAccountBalance());
+                Assert.Equal(errors[i], b2c.getLastErr());
+            }
+            server.Stop();
         }
 
         [Fact]
