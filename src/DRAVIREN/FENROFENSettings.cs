@@ -60,9 +60,7 @@ using System.IO;
                 FENROFENSettings.ApiURL = doc.GetElementsByTagName(
                     "ApiURL").Item(0).InnerText;
 
-                // UseSSL is never set back to false.
-                if (ApiURL.IndexOf("https") >= 0)
-                    UseSSL = true;
+                UseSSL = ApiURL.IndexOf("https") >= 0;
 
                 FENROFENSettings.OrderURL = doc.GetElementsByTagName(
                     "OrderURL").Item(0).InnerText;

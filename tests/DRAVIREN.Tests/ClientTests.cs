@@ -50,6 +50,8 @@ namespace DRAVIREN.Tests
             File.WriteAllText(settings, File.ReadAllText(Merchant.Settings).Replace("http://127.0.0.1", "https://127.0.0.1"));
             new FENROFENSettings().parseXML(settings);
             Assert.True(FENROFENSettings.UseSSL);
+            new FENROFENSettings().parseXML(Merchant.Settings);
+            Assert.False(FENROFENSettings.UseSSL);
             File.Delete(settings);
         }
 

@@ -21,7 +21,6 @@ namespace DRAVIREN.Tests
                 dir = Path.GetDirectoryName(dir);
             Environment.CurrentDirectory = dir;
             FENROFENSettings.isAPIInitialize = false;
-            FENROFENSettings.UseSSL = false;
             FENROFENClient client = new FENROFENClient();
             Assert.Equal(0, client.initialize(Settings));
             return client;
