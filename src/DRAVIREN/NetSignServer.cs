@@ -4,13 +4,14 @@ using System.Security.Cryptography.X509Certificates;
 using System.Xml.XPath;
 using System.Security;
 using System.Web;
+using System.Text;
 using System.Runtime.InteropServices;
 
     namespace DRAVIREN
     {
         /// <summary>
-        /// Declarations for sign.dll using default marshalling. The output parameters here are
-        /// declared as String, while Program declares them as StringBuilder.
+        /// Declarations for sign.dll using default marshalling. The output parameters are
+        /// declared as StringBuilder, as in Program.
         /// </summary>
         public class NetSignServer
         {
@@ -34,17 +35,17 @@ using System.Runtime.InteropServices;
 
             //签名  srcBuffer: 要签名的源字符串    srcLength: 要签名的字符串长度     signLength: 签名件字符串缓冲区长度     signBuffer:输出的签名后的字符串  
             [DllImport("sign.dll", CallingConvention = CallingConvention.StdCall)]
-            public static extern int sign_detachsign(String temp, int leng, int temp2, String signbuf, String leng2); 
+            public static extern int sign_detachsign(String temp, int leng, int temp2, StringBuilder signbuf, int leng2); 
             //签名验证
             [DllImport("sign.dll", CallingConvention = CallingConvention.StdCall)]
             public static extern int sign_detachverify(String origbuf, int origleng, String snbuf, int snleng, String temp, int temp1, String temp2, int temp3);
 
             [DllImport("sign.dll", CallingConvention = CallingConvention.StdCall)]
-            public static extern int sign_geterrmsg(int a, String b, String c);
+            public static extern int sign_geterrmsg(int a, StringBuilder b, StringBuilder c);
 
             //读取证书DN
             [DllImport("sign.dll", CallingConvention = CallingConvention.StdCall)]
-            public static extern int sign_getdn(String a,int b);
+            public static extern int sign_getdn(StringBuilder a,int b);
 
             [DllImport("sign.dll", CallingConvention = CallingConvention.StdCall)]
             public static extern int sign_setlogpath(String a, int b, int c);

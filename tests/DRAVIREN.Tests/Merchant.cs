@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -44,6 +45,18 @@ namespace DRAVIREN.Tests
             String sign = client.detachSign("<opRep>张三</opRep>");
             Assert.Equal(0, client.detachVerify("<opRep>张三</opRep>", sign));
             Assert.NotEqual(0, client.detachVerify("<opRep>李四</opRep>", sign));
+        }
+
+        [Fact]
+        public void NetSignServerWritesDnAndSignatureToTheBuffers()
+        {
+            FENROFENClient client = Merchant.Client();
+            StringBuilder dn = new StringBuilder(100);
+            Assert.Equal(0, NetSignServer.sign_getdn(dn, 100));
+            Assert.Contains("[301310063009501]", dn.ToString());
+            StringBuilder sign = new StringBuilder(3000);
+            Assert.Equal(0, NetSignServer.sign_detachsign("dfdf", 4, 3, sign, 3000));
+            Assert.Equal(0, client.detachVerify("dfdf", sign.ToString()));
         }
 
         [Fact]
