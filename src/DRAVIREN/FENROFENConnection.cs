@@ -36,12 +36,12 @@ using System.IO;
 
                 if (ssl == true)
                 {
-                    // With SSL, the request uses HTTP/1.0 and attaches the certificate from the
-                    // fixed path as a client certificate.
+                    // With SSL, the request uses HTTP/1.0 and attaches the merchant certificate
+                    // from the settings as a client certificate.
                     req.ProtocolVersion = HttpVersion.Version10;
 
                     X509Certificate cert =
-                        new X509Certificate("C:\\bocomm\\cert\\test_root.cer", "");
+                        new X509Certificate(FENROFENSettings.MerchantCertFilePath, FENROFENSettings.MerchantCertPassword);
                     req.ClientCertificates.Add(cert);
                 }
 
