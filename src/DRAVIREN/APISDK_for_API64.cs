@@ -228,11 +228,9 @@ namespace DRAVIREN
             req.addParam("orderID", order.getElement("orderID"));
             req.addParam("orderDate", order.getElement("orderDate"));
             req.addParam("orderTime", order.getElement("orderTime"));
-            req.addParam("orderTime", order.getElement("orderTime"));
             req.addParam("tranType", order.getElement("tranType"));
             req.addParam("amount", order.getElement("amount"));
             req.addParam("curType", order.getElement("curType"));
-            req.addParam("orderTime", order.getElement("orderTime"));
             req.addParam("orderContent", order.getElement("orderContent"));
             req.addParam("orderMono", order.getElement("orderMono"));
             req.addParam("phone", order.getElement("phone"));
@@ -748,8 +746,8 @@ namespace DRAVIREN
             }
 
             string signBuf = erp.ToString();
-            signBuf.Replace('\r', ' ');
-            signBuf.Replace('\n', ' ');
+            signBuf = signBuf.Replace('\r', ' ');
+            signBuf = signBuf.Replace('\n', ' ');
             reqUrl = reqUrl + "&signData=" + HttpUtility.UrlEncode(signBuf, code);
             repContent = connection.sendAndReceive(reqUrl);
             if (repContent == null)

@@ -63,10 +63,8 @@ using System.Xml;
                     if (node.NodeType != XmlNodeType.Element) continue;
                     if (node.Name.Equals("retCode"))
                     {
-                        // Unlike errMsg, an empty retCode element has no child node, so this line
-                        // throws NullReferenceException.
                         XmlNode valueNode = node.FirstChild;
-                        retCode = valueNode.Value;
+                        retCode = valueNode == null ? "" : valueNode.Value;
                     }
                     else if (node.Name.Equals("errMsg"))
                     {
