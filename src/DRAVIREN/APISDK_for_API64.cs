@@ -85,7 +85,7 @@ namespace DRAVIREN
             ExactSpelling = true, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
         public static extern int sign_getdn(
           StringBuilder dn,
-          int b
+          int dnLength
         );
 
         [DllImportAttribute("sign.dll",EntryPoint = "sign_importCAcert", CharSet = CharSet.Ansi,
@@ -101,7 +101,7 @@ namespace DRAVIREN
            int srcLength,
            int temp,
            StringBuilder signData,
-           int temp2
+           int signLength
         );
 
         [DllImportAttribute("sign.dll", EntryPoint = "sign_detachverify", CharSet = CharSet.Ansi,

@@ -35,7 +35,7 @@ using System.Runtime.InteropServices;
 
             //签名  srcBuffer: 要签名的源字符串    srcLength: 要签名的字符串长度     signLength: 签名件字符串缓冲区长度     signBuffer:输出的签名后的字符串  
             [DllImport("sign.dll", CallingConvention = CallingConvention.StdCall)]
-            public static extern int sign_detachsign(String temp, int leng, int temp2, StringBuilder signbuf, int leng2); 
+            public static extern int sign_detachsign(String srcData, int srcLength, int temp, StringBuilder signData, int signLength); 
             //签名验证
             [DllImport("sign.dll", CallingConvention = CallingConvention.StdCall)]
             public static extern int sign_detachverify(String origbuf, int origleng, String snbuf, int snleng, String temp, int temp1, String temp2, int temp3);
@@ -45,7 +45,7 @@ using System.Runtime.InteropServices;
 
             //读取证书DN
             [DllImport("sign.dll", CallingConvention = CallingConvention.StdCall)]
-            public static extern int sign_getdn(StringBuilder a,int b);
+            public static extern int sign_getdn(StringBuilder dn,int dnLength);
 
             [DllImport("sign.dll", CallingConvention = CallingConvention.StdCall)]
             public static extern int sign_setlogpath(String a, int b, int c);

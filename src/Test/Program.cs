@@ -10,11 +10,11 @@ namespace Test
         [DllImport("sign.dll", CharSet = CharSet.Ansi, ExactSpelling = true, CallingConvention = CallingConvention.StdCall, SetLastError = true)]
         public static extern int sign_initialize(string certFile, string password, int ret); /// < param name="certFile">客户端证书文件c:/cert.pfx</param><param name="password">密码</param>
         [DllImport("sign.dll", CharSet = CharSet.Ansi, ExactSpelling = true, CallingConvention = CallingConvention.StdCall, SetLastError = true)]
-        public static extern int sign_getdn([MarshalAs(UnmanagedType.LPStr)]StringBuilder dn, int b);
+        public static extern int sign_getdn([MarshalAs(UnmanagedType.LPStr)]StringBuilder dn, int dnLength);
         [DllImport("sign.dll", CharSet = CharSet.Ansi, ExactSpelling = true, CallingConvention = CallingConvention.StdCall, SetLastError = true)]
         public static extern int sign_importCAcert(string certFile);
         [DllImport("sign.dll", CharSet = CharSet.Ansi, ExactSpelling = true, CallingConvention = CallingConvention.StdCall, SetLastError = true)]
-        public static extern int sign_detachsign(string srcData, int srcLength, int temp, [MarshalAs(UnmanagedType.LPStr)]StringBuilder signData, int temp2);
+        public static extern int sign_detachsign(string srcData, int srcLength, int temp, [MarshalAs(UnmanagedType.LPStr)]StringBuilder signData, int signLength);
         /// <summary>
         /// Optional arguments: certificate file, password, root certificate.
         /// </summary>
