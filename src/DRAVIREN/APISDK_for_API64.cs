@@ -950,9 +950,7 @@ namespace DRAVIREN
 
             sb.Append("</reqParam>");
             sb.Append("</BOCOMB2C>");
-            string s = sb.ToString();
-            sb = null;
-            return s;
+            return sb.ToString();
         }
     }
 }

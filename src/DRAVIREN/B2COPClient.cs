@@ -103,7 +103,6 @@ using System;
 
                 System.Console.WriteLine("code=" + reply.getRetCode());
                 System.Console.WriteLine("msg=" + reply.getErrorMessage());
-                String accMsg;
 
                 int len = 0;
                 int i = 0;
@@ -187,7 +186,6 @@ using System;
 
                 System.Console.WriteLine("code=" + reply.getRetCode());
                 System.Console.WriteLine("msg=" + reply.getErrorMessage());
-                String accMsg;
 
                 int len = 0;
                 int i = 0;
@@ -265,7 +263,6 @@ using System;
 
                 System.Console.WriteLine("code=" + reply.getRetCode());
                 System.Console.WriteLine("msg=" + reply.getErrorMessage());
-                String accMsg;
 
                 int len = 0;
                 int i = 0;
