@@ -57,8 +57,7 @@ using System;
                 PreOrder preOrder = new PreOrder();
 
                 preOrder.setElement("interfaceVersion", "1.0.0.0");
-                // MerchantID is read here, but parseXML never assigns it, so it is whatever value
-                // was set elsewhere before this point.
+                // MerchantID is set by initialize from the merchant certificate's DN.
                 preOrder.setElement("merID", FENROFENSettings.MerchantID);
                 // The order ID, date and time are fixed sample values, so running this twice
                 // submits the same order ID.
